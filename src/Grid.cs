@@ -316,6 +316,9 @@ public class Grid : MonoBehaviour {
             Destroy(u.gameObject);
         }
         LevelStart();
+        // A lost level ends in the enemy turn: the player plays next and the AI starts afresh.
+        playerTurn = true;
+        ai = new AI();
 
         foreach (var h in grid.hexes) {
             h.cell.tremble = false;
