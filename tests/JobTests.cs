@@ -231,12 +231,14 @@ public class JobTests {
         Play("press EndTurnButton", "wait 0.5");
         // The enemy's turn is under way when the last player tank goes.
         var old = Tanks();
+        var map = Host.Cells();
         Destroy(Host.grid.playerUnits);
         Host.Cells()[0].tremble = true;
         Play("press RetryButton");
         Assert.False(Shown("Canvas/LosePanel") || Shown("Canvas/WinPanel"));
         Assert.True(Shown("EndTurnButton") && Shown("RestartButton"));
         Assert.All(old, u => Assert.False(u));
+        Assert.Equal(map, Host.Cells());
         var tanks = Tanks();
         Assert.Equal(6, tanks.Count);
         Assert.Equal(tanks.ToHashSet(), Host.Cells().SelectMany(c => c.hex.objects).ToHashSet());

@@ -92,7 +92,7 @@ namespace UnityEngine {
                 for (int i = 1; t != null && i < names.Length; i++) {
                     Transform next = null;
                     foreach (var child in t.children)
-                        if (child.gameObject.name == names[i] && child.gameObject.activeSelf)
+                        if (next == null && child.gameObject.name == names[i] && child.gameObject.activeSelf)
                             next = child;
                     t = next;
                 }
