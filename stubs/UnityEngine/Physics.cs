@@ -14,7 +14,6 @@ namespace UnityEngine {
 
     public struct RaycastHit {
         public Transform transform;
-        public Vector3 point;
         public float distance;
     }
 
@@ -55,7 +54,7 @@ namespace UnityEngine {
                     continue;
                 float t = box.Enter(ray);
                 if (t >= 0 && t <= maxDistance && t < hit.distance)
-                    hit = new RaycastHit { transform = o.transform, distance = t, point = ray.origin + ray.direction * t };
+                    hit = new RaycastHit { transform = o.transform, distance = t };
             }
             return hit.transform != null;
         }
