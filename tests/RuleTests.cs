@@ -131,8 +131,6 @@ public class RuleTests {
 
         new AI { gameGrid = game, grid = grid }.Tick();
         Assert.False(shooter.canShoot);
-        Near(new Vector3(1, 0, 0), shooter.transform.rotation * Vector3.up);
+        JobTests.Near(new Vector3(1, 0, 0), shooter.transform.rotation * Vector3.up);
     }
-
-    static void Near(Vector3 expected, Vector3 actual) => JobTests.Near(expected, actual);
 }

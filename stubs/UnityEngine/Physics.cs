@@ -48,7 +48,7 @@ namespace UnityEngine {
         // The nearest collider that the ray enters within maxDistance.
         public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance) {
             hit = new RaycastHit { distance = float.PositiveInfinity };
-            foreach (var o in Engine.objects.ToArray()) {
+            foreach (var o in Engine.objects) {
                 var box = o.GetComponent<BoxCollider>();
                 if (box == null || !box.enabled || !o.activeInHierarchy)
                     continue;
@@ -68,17 +68,16 @@ namespace UnityEngine {
         public static Camera main => Engine.FindActive<Camera>(c => c.gameObject.tag == "MainCamera");
 
         float HalfHeight => MathF.Tan(fieldOfView * MathF.PI / 360);
+        float Aspect => pixelWidth / (float)pixelHeight;
 
         public Ray ScreenPointToRay(Vector3 p) {
-            float aspect = pixelWidth / (float)pixelHeight;
-            var local = new Vector3((2 * p.x / pixelWidth - 1) * HalfHeight * aspect, (2 * p.y / pixelHeight - 1) * HalfHeight, 1);
+            var local = new Vector3((2 * p.x / pixelWidth - 1) * HalfHeight * Aspect, (2 * p.y / pixelHeight - 1) * HalfHeight, 1);
             return new Ray(transform.position, transform.rotation * local);
         }
 
         public Vector3 WorldToScreenPoint(Vector3 p) {
-            float aspect = pixelWidth / (float)pixelHeight;
             Vector3 local = Quaternion.Inverse(transform.rotation) * (p - transform.position);
-            return new Vector3((local.x / (local.z * HalfHeight * aspect) + 1) * pixelWidth / 2,
+            return new Vector3((local.x / (local.z * HalfHeight * Aspect) + 1) * pixelWidth / 2,
                                (local.y / (local.z * HalfHeight) + 1) * pixelHeight / 2, local.z);
         }
     }
