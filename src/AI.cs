@@ -49,7 +49,7 @@ public class AI {
     /// </summary>
     float ShootCost(Unit e, HexGrid.Hex pos, Unit target) {
         float dist = (grid.RayStart(pos) - grid.RayStart(target.cell.hex)).magnitude;
-        float hitProb = e.HitFunction(dist, e.cell.hex.raised && !target.cell.hex.raised);
+        float hitProb = e.HitFunction(dist, pos.raised && !target.cell.hex.raised);
         
 
         if (target.health == 1) // We weight more if it will kill
@@ -66,7 +66,7 @@ public class AI {
     /// </summary>
     float DamageCost(Unit e, HexGrid.Hex pos, Unit shooter) {
         float dist = (grid.RayStart(pos) - grid.RayStart(shooter.cell.hex)).magnitude;
-        float hitProb = shooter.HitFunction(dist, shooter.cell.hex.raised && !e.cell.hex.raised);
+        float hitProb = shooter.HitFunction(dist, shooter.cell.hex.raised && !pos.raised);
         if (e.health == 1) // We weight more if it will kill
             return -200.0f * hitProb;
         else

@@ -25,7 +25,7 @@ public class CameraControl : MonoBehaviour {
         float dt = (Mathf.Cos(theta) * r);
         float x = -Mathf.Cos(alpha) * dt;
         float z = Mathf.Sin(alpha) * dt;
-        transform.position = new Vector3(x, y, z);
+        transform.position = lookAt + new Vector3(x, y, z);
         transform.LookAt(lookAt);
 
         if (Input.GetKey(KeyCode.A)) {

@@ -19,6 +19,9 @@ public class CameraFadeout : MonoBehaviour {
   void Start () {
     mesh = GetComponent<MeshRenderer>();
     mainCamera = Camera.main;
+    // One copy of its own, faded through sharedMaterial: reading material would make a new copy
+    // of the shared asset every frame.
+    transparent = new Material(transparent);
   }
   
   // Update is called once per frame
@@ -27,10 +30,10 @@ public class CameraFadeout : MonoBehaviour {
     // Compared squared to avoid a square root when the camera is far.
     if (sqrDist < startFade * startFade) {
       // Color is taken before the material swap so the tint carries over.
-      var oldColor = mesh.material.color;
+      var oldColor = mesh.sharedMaterial.color;
 
-      mesh.material = transparent;
-      mesh.material.color = oldColor;
+      mesh.sharedMaterial = transparent;
+      mesh.sharedMaterial.color = oldColor;
 
       sqrDist = Mathf.Sqrt(sqrDist);
       var alpha = Mathf.Clamp(sqrDist, endFade, startFade);
@@ -41,7 +44,7 @@ public class CameraFadeout : MonoBehaviour {
       var color = oldColor;
       color.a = alpha;
 
-      mesh.material.color = color;
+      mesh.sharedMaterial.color = color;
     } else {
       mesh.material = normal;
     }

@@ -69,9 +69,11 @@ public class Unit : MonoBehaviour {
 	    }
 	    
 		if (canMove) {
-		    canMove = false;
 		    List<HexGrid.HexPos> p = grid.Path (cell.hex, destination, moveDistance);
+			// No open path (the tile was taken since it was highlighted): no move, and the move
+			// is kept.
 			if (p != null) {
+			    canMove = false;
 				int index = 0;
 				Vector3[] points = new Vector3[p.Count];
 				foreach (HexGrid.HexPos sp in p) {
@@ -84,12 +86,12 @@ public class Unit : MonoBehaviour {
 				foreach (Vector3 node in Utils.NewCatmullRom (points, 20, false)) {
 					path.Add (node);
 				}
+				moving = true;
+				moveSource.Play ();
+		        moveStart = Time.time;
+		        // cell is only updated when Update finishes the move.
+		        this.destination = destination.gridPos;
 			}
-			moving = true;
-			moveSource.Play ();
-	        moveStart = Time.time;
-	        // cell is only updated when Update finishes the move.
-	        this.destination = destination.gridPos;
 		}
 	}
 	

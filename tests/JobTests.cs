@@ -122,11 +122,17 @@ public class JobTests {
         Assert.True(tank.moving);
         Vector3 to = tank.grid.WorldPos(-5, 5) + new Vector3(0, 0.875f, 0);
         Assert.InRange(tank.transform.position.x, to.x + 0.1f, from.x - 0.1f);
-        Play("wait 1");
+        // Another tank, selected while that tile is still free, is sent there once it is taken.
+        var other = At(-7, 5);
+        Play("click -7 5", "wait 1");
         Assert.False(tank.moving);
         Assert.Same(tank, At(-5, 5));
         Assert.Empty(Host.Cell(-4, 6).hex.objects);
         Near(to, tank.transform.position);
+        Play("rclick -5 5", "wait 0.1");
+        Assert.False(other.moving);
+        Assert.True(other.canMove);
+        Assert.Same(other, At(-7, 5));
 
         Play("click -5 5");
         Assert.DoesNotContain(Host.Cells(), c => c.walkableOver);
@@ -315,9 +321,12 @@ public class JobTests {
         Vector3 home = tank.transform.position;
         tank.transform.position = UnityEngine.Camera.main.transform.position + new Vector3(0, -1.1f, 0);
         Play("wait 0.0167");
-        var material = body.GetComponent<MeshRenderer>().material;
+        var material = body.GetComponent<MeshRenderer>().sharedMaterial;
         Assert.StartsWith(fade.transparent.name, material.name);
         Assert.Equal(0.5f, material.color.a, 3);
+        // Staying near makes no new copy a frame.
+        Play("wait 0.0167");
+        Assert.Same(material, body.GetComponent<MeshRenderer>().sharedMaterial);
         tank.transform.position = home;
         Play("wait 0.0167");
         Assert.Equal(fade.normal.color, body.GetComponent<MeshRenderer>().material.color);

@@ -27,6 +27,11 @@ namespace UnityEngine {
             }
             set => assigned = value;
         }
+
+        public Material sharedMaterial {
+            get => assigned;
+            set => assigned = value;
+        }
     }
 
     public class AudioClip : Object {
