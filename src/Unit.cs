@@ -195,8 +195,8 @@ public class Unit : MonoBehaviour {
                 effectiveAccuracy = accuracy;
 
             //clamp between 1.5 accuracy and 3(accuracy + 2)
-            float minD = ((float)effectiveAccuracy) * 1.5f;
-            float maxD = 3f * ((float)(effectiveAccuracy + 2));
+            float minD = effectiveAccuracy * 1.5f;
+            float maxD = 3f * (effectiveAccuracy + 2);
             d = Mathf.Clamp (d, minD, maxD);
             //compute hit probability 0-1
             float prob = 1f - (d - minD)/(maxD - minD);
