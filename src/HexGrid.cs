@@ -368,8 +368,6 @@ public class HexGrid {
         bool objectInWay = Physics.Raycast (ray, out hit, d + 0.05f);
 
         if (objectInWay) {
-            GameObject go = hit.transform.gameObject;
-
             return -1f;
         }
 
