@@ -42,9 +42,9 @@ public class Cell : MonoBehaviour {
             float diff_x = Mathf.Sin(Time.time*20.1f+0.1f+tremblePhase) * trembleAmount;
             float diff_z = Mathf.Cos(Time.time*30+tremblePhase) * trembleAmount; 
 
-            Vector3 localPosition = grid.WorldPos(hex.gridPos, hex.raised) +
-                                    new Vector3(diff_x, 0, diff_z);
-            transform.position = localPosition;
+            Vector3 pos = grid.WorldPos(hex.gridPos, hex.raised) +
+                          new Vector3(diff_x, 0, diff_z);
+            transform.position = pos;
         }
     }
 
@@ -60,8 +60,8 @@ public class Cell : MonoBehaviour {
         float endSize = !hex.raised ? 200 : 100;
 
         Vector3 localScale = transform.localScale;
-        float mult = 2.0f; // 2 seconds to complete shapeshift
-        float t = (Time.time - shapeshiftStart) / mult;
+        float duration = 2.0f; // 2 seconds to complete shapeshift
+        float t = (Time.time - shapeshiftStart) / duration;
         if (t >= 1.0f) {
             hex.raised = !hex.raised;
             hex.worldPos = endPos;
@@ -78,13 +78,13 @@ public class Cell : MonoBehaviour {
             tremble = false;
         } else {
             float p = Utils.Smoothstep(t);
-            Vector3 localPos = Vector3.Lerp(startPos, endPos, p);
-            transform.position = localPos;
+            Vector3 pos = Vector3.Lerp(startPos, endPos, p);
+            transform.position = pos;
             localScale.z = Mathf.Lerp(startSize, endSize, p);
             transform.localScale = localScale;
             if (hex.objects.Count > 0) {
                 var obj = hex.objects[0];
-                obj.transform.position = localPos;
+                obj.transform.position = pos;
                 Unit.ModifyTransform(obj.transform, true, true, p);
             }
         }
