@@ -158,10 +158,10 @@ public class Unit : MonoBehaviour {
 		    Vector3 vTarget = grid.RayStart (target.cell.hex);
 		    Vector3 vCurrent = grid.RayStart (cell.hex);
 		    
-		    Vector3 display = vTarget - vCurrent;
+		    Vector3 direction = vTarget - vCurrent;
 		    // Flattening y keeps the turn level when shooting between hexes of different height.
-		    display.y = 0f;
-            transform.rotation = Quaternion.LookRotation (-display, Vector3.up);
+		    direction.y = 0f;
+            transform.rotation = Quaternion.LookRotation (-direction, Vector3.up);
 	        transform.rotation = transform.rotation * Quaternion.Euler (-90, 0, 0);
             effectsSource.PlayOneShot (shootSound);
             ParticleSystem p = GetComponentInChildren<ParticleSystem> ();
